@@ -73,6 +73,7 @@ namespace x.doc
 		/// <seealso class='IDTExtensibility2' />
 		public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
 		{
+            ToolWindowControl.DisconnectDTEEnvironment();
 		}
 
 		/// <summary>Implements the OnAddInsUpdate method of the IDTExtensibility2 interface. Receives notification when the collection of Add-ins has changed.</summary>

@@ -1099,6 +1099,20 @@ namespace x.doc
 
       tscmbStyle.SelectedIndex = HelpDocumenter.StyleIndex; // Select The Default Render Style
     }
+
+    private void InitializeEventing()
+    {
+      // The events objects are kept in fields, so their hooks live as long as this control.
+      _windowsEvents = _applicationDTEObject.Events.get_WindowEvents(null);
+      _windowsEvents.WindowActivated += new EnvDTE._dispWindowEvents_WindowActivatedEventHandler(OnDTEWindowActivated);
+
+      _documentEvents = _applicationDTEObject.Events.get_DocumentEvents(null);
+      _documentEvents.DocumentClosing += new EnvDTE._dispDocumentEvents_DocumentClosingEventHandler(OnDTEDocumentClosing);
+      _documentEvents.DocumentSaved += new EnvDTE._dispDocumentEvents_DocumentSavedEventHandler(OnDTEDocumentSaved);
+
+      _textDocumentKeyPressEvents = ((EnvDTE80.Events2)_applicationDTE2Object.Events).get_TextDocumentKeyPressEvents(null);
+      _textDocumentKeyPressEvents.AfterKeyPress += new EnvDTE80._dispTextDocumentKeyPressEvents_AfterKeyPressEventHandler(OnDTEAfterKeyPress);
+    }
     #endregion
 
     #region Events
