@@ -120,7 +120,7 @@ namespace x.doc
         {
             System.Reflection.Assembly myself = System.Reflection.Assembly.GetExecutingAssembly();
             FileInfo fileInfo = new FileInfo(myself.Location);
-            return fileInfo.DirectoryName + "\\";
+            return fileInfo.DirectoryName + Path.DirectorySeparatorChar;
         }
 
         #endregion
@@ -682,6 +682,8 @@ namespace x.doc
         {
             bool result = true;
             docMembers.Clear();
+            // A code file with nothing exported yet has no documentation file, so its store stays empty.
+            if (!docFileInfo.Exists) return result;
 
             StreamReader reader = null;
             XmlTextReader textReader = null;
