@@ -1,0 +1,24 @@
+using Xunit;
+
+namespace x.doc.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void StartCommandHostsTheToolWindowAndHooksItsEvents()
+        {
+            using (Studio studio = new Studio())
+            {
+                Assert.Equal("x.doc", studio.Ide.Tools.TabPages[0].Text);
+                Assert.Equal("Default", ((System.Windows.Forms.ToolStripComboBox)studio.Button("tscmbStyle")).SelectedItem);
+                Assert.Equal("", studio.Output("x.doc"));
+                Assert.Equal(new[] { "WindowActivated", "DocumentClosing", "DocumentSaved", "AfterKeyPress" }, studio.Ide.Events.Handlers.Keys);
+
+                studio.Caret(7, 12);
+                Assert.Contains("The value.", studio.Render());
+                Assert.True(studio.Button("tsbExportItem").Enabled);
+                Assert.False(studio.Button("tsbImportItem").Enabled);
+            }
+        }
+    }
+}
