@@ -303,7 +303,7 @@ namespace VisualStudio
             Sync();
             string newLine = _doc.Box.Text.Contains("\r\n") ? "\r\n" : "\n";
             _doc.Box.SelectedText = Regex.Replace(Clipboard.GetText(), "\r\n|\r|\n", newLine);
-            _anchor = _active = _doc.Box.SelectionStart + _doc.Box.SelectionLength;
+            _anchor = _active = _doc.Box.SelectionStart;
             Show();
         }
 
@@ -320,11 +320,13 @@ namespace VisualStudio
         /// <summary>Takes over a selection that the user made in the box.</summary>
         private void Sync()
         {
+            // Mono's SelectionLength miscounts line breaks; the selected text has the right length.
             TextBox box = _doc.Box;
-            if (box.SelectionStart != Math.Min(_anchor, _active) || box.SelectionLength != Math.Abs(_anchor - _active))
+            int length = box.SelectedText.Length;
+            if (box.SelectionStart != Math.Min(_anchor, _active) || length != Math.Abs(_anchor - _active))
             {
                 _anchor = box.SelectionStart;
-                _active = box.SelectionStart + box.SelectionLength;
+                _active = box.SelectionStart + length;
             }
         }
 
