@@ -208,6 +208,7 @@ namespace x.doc
               {
                 lower = "Column";
               }
+              words[i] = lower;
             }
           }
           catch
