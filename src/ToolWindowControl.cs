@@ -691,12 +691,14 @@ namespace x.doc
       XmlCommentDocumentation documentation = new XmlCommentDocumentation();
       EnvDTE.TextSelection selection = _lastCaretInfoUsed.ActiveDocument.Selection as EnvDTE.TextSelection;
       int lineNo = selection.ActivePoint.Line;
+      int caretLineNo = lineNo;
 
       documentation = GetNextXmlCommentDocumentation(ref lineNo);
 
-      // If the block found already contains or follows the caret, the search moves past its end so
-      // that "next" actually moves forward.
-      if (documentation.Text != null && !restart && documentation.EndPoint.Row >= selection.ActivePoint.Line)
+      // If the block found already contains the caret, the search moves past its end so that
+      // "next" actually moves forward. The search moves the selection, so the caret line is the
+      // one kept from before it.
+      if (documentation.Text != null && !restart && documentation.StartPoint.Row <= caretLineNo)
       {
         lineNo = documentation.EndPoint.Row + 1;
         documentation = GetNextXmlCommentDocumentation(ref lineNo);
@@ -719,10 +721,11 @@ namespace x.doc
       XmlCommentDocumentation documentation = new XmlCommentDocumentation();
       EnvDTE.TextSelection selection = _lastCaretInfoUsed.ActiveDocument.Selection as EnvDTE.TextSelection;
       int lineNo = selection.ActivePoint.Line;
+      int caretLineNo = lineNo;
 
       documentation = GetPriorXmlCommentDocumentation(ref lineNo);
 
-      if (documentation.Text != null && !restart && documentation.StartPoint.Row <= selection.ActivePoint.Line)
+      if (documentation.Text != null && !restart && documentation.EndPoint.Row >= caretLineNo)
       {
         lineNo = documentation.StartPoint.Row - 1;
         documentation = GetPriorXmlCommentDocumentation(ref lineNo);
