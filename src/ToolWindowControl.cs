@@ -1004,6 +1004,8 @@ namespace x.doc
 
       if (caretInfo.ActiveDocument != null && caretInfo.ActiveDocument.Language != "CSharp")
       {
+        // No block of another language's document is imported or exported, so none is kept for the toolbar.
+        _lastDocumentation = new XmlCommentDocumentation();
         string transformedHtml = documenter.RenderHtml(HelpDocumenter.GetInvalidDocXml("Sorry! Currently available only for C# documents."));
 
         if (transformedHtml != null)
