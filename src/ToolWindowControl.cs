@@ -1171,6 +1171,9 @@ namespace x.doc
           }
           _outputWindowPane.OutputString(HelpDocumenter.LastError);
         }
+
+        // Saving let go of the code file; the next tick sees the active document anew and sets it again.
+        ForceCaretUpdate();
       }
     }
     #endregion
