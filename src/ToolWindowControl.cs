@@ -1193,8 +1193,10 @@ namespace x.doc
         if (_forceCaretUpdate)
         {
           // Replacing the last caret state makes the next tick see a change, which triggers a
-          // document reload and a new render.
+          // document reload and a new render. No caret is on row -1, so the change is seen even
+          // with no document, whose caret is 0,0,0 like a fresh state's.
           _lastCaretInfoUsed = new TextCaretTracker.CaretInformation();
+          _lastCaretInfoUsed.CaretPosition.Row = -1;
           _forceCaretUpdate = false;
         }
         UpdateCaretResponse(true, false);
