@@ -301,9 +301,12 @@ namespace VisualStudio
         public void Paste()
         {
             Sync();
-            string newLine = _doc.Box.Text.Contains("\r\n") ? "\r\n" : "\n";
-            _doc.Box.SelectedText = Regex.Replace(Clipboard.GetText(), "\r\n|\r|\n", newLine);
-            _anchor = _active = _doc.Box.SelectionStart;
+            // The whole text is set, as Mono's box does not redraw the lines below a replaced selection.
+            string text = _doc.Box.Text;
+            string pasted = Regex.Replace(Clipboard.GetText(), "\r\n|\r|\n", text.Contains("\r\n") ? "\r\n" : "\n");
+            int start = Math.Min(_anchor, _active);
+            _doc.Box.Text = text.Substring(0, start) + pasted + text.Substring(Math.Max(_anchor, _active));
+            _anchor = _active = start + pasted.Length;
             Show();
         }
 
