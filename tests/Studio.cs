@@ -69,9 +69,25 @@ namespace x.doc.Tests
             get { return Ide.ActiveDocument.Box; }
         }
 
+        public EnvDTE.VirtualPoint Active
+        {
+            get { return ((EnvDTE.TextSelection)Ide.ActiveDocument.Selection).ActivePoint; }
+        }
+
         public ToolStripItem Button(string name)
         {
             return ((ToolStrip)Field("tsDoc")).Items[name];
+        }
+
+        public void Click(string button)
+        {
+            Button(button).PerformClick();
+        }
+
+        /// <summary>A key pressed in the editor, as the editor's KeyDown sees it.</summary>
+        public void Key(Keys keys)
+        {
+            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Editor, new object[] { new KeyEventArgs(keys) });
         }
 
         public string Output(string pane)
@@ -110,6 +126,7 @@ namespace x.doc.Tests
         {
             Ide.Form.Close();
             Ide.Form.Dispose();
+            HelpDocumenter.SetCodeFile(null, false); // the next test starts with no code file, as a new process would
         }
 
         private sealed class Recorder : RealProxy
