@@ -107,7 +107,8 @@ namespace x.doc
 
         public static void Disconnect()
         {
-
+            // Saves the current code file's store and lets go of the file, as switching to no file does.
+            SetCodeFile(null, true);
         }
 
 		#endregion
