@@ -7,7 +7,10 @@ namespace x.doc.Tests
 {
     public class JobTests
     {
-        const string Include = "        /// <include file='xdoc\\Calc.xdoc' path='x.doc/x.member[@name=\"Demo.Calc.Add\"]/*' />";
+        static string Include(string name, string indent = "        ", string file = "Calc")
+        {
+            return indent + "/// <include file='xdoc\\" + file + ".xdoc' path='x.doc/x.member[@name=\"" + name + "\"]/*' />";
+        }
 
         static string Line(Studio studio, int line)
         {
@@ -55,7 +58,7 @@ namespace x.doc.Tests
                 studio.Caret(7, 12);
                 studio.Render();
                 studio.Click("tsbExportItem");
-                Assert.Equal(Include, Line(studio, 6));
+                Assert.Equal(Include("Demo.Calc.Add"), Line(studio, 6));
                 Assert.Equal("        public int Add(int a) { return a; }", Line(studio, 7));
 
                 studio.Caret(6, 12);
@@ -167,13 +170,11 @@ namespace x.doc.Tests
                 studio.Caret(8, 5);
                 studio.Render();
                 studio.Click("tsbExportAll");
-                string exported = studio.Editor.Text;
-                foreach (string name in new[] { "    /// Demo.Calc", Include, "        /// Demo.Calc.Broken", "        /// Demo.Calc.Total" })
-                {
-                    Assert.Contains(name.Contains("include") ? name : Include.Replace("        /// ", name.Substring(0, name.IndexOf('D'))).Replace("Demo.Calc.Add", name.Trim().Substring(4)), exported);
-                }
-                Assert.Contains("Belongs to nothing.", exported);
-                Assert.Equal(18, exported.Split('\n').Length);
+                Assert.Equal(Include("Demo.Calc", "    "), Line(studio, 3));
+                Assert.Equal(Include("Demo.Calc.Add"), Line(studio, 6));
+                Assert.Equal(Include("Demo.Calc.Broken"), Line(studio, 9));
+                Assert.Equal("        /// <summary>Belongs to nothing.</summary>", Line(studio, 12));
+                Assert.Equal(Include("Demo.Calc.Total"), Line(studio, 14));
 
                 studio.Click("tsbImportAll");
                 Assert.Equal(Studio.Sample, studio.Editor.Text);
@@ -196,14 +197,14 @@ namespace x.doc.Tests
                 Assert.Contains("<x.member name=\"Demo.Calc.Add\">", File.ReadAllText(xdoc));
                 studio.Render();
                 studio.Click("tsbExportItem");
-                Assert.Equal(Include.Replace("Add", "Total"), Line(studio, 14));
+                Assert.Equal(Include("Demo.Calc.Total"), Line(studio, 14));
 
                 studio.Ide.Editors.SelectedIndex = 1;
                 studio.Caret(7, 12);
                 studio.Render();
                 Assert.Contains("<x.member name=\"Demo.Calc.Total\">", File.ReadAllText(xdoc));
                 studio.Click("tsbExportItem");
-                Assert.Equal(Include.Replace("Calc", "Other"), Line(studio, 6));
+                Assert.Equal(Include("Demo.Other.Add", file: "Other"), Line(studio, 6));
 
                 studio.Ide.Editors.SelectedIndex = 0;
                 studio.Caret(6, 12);
@@ -215,14 +216,18 @@ namespace x.doc.Tests
         }
 
         [Fact]
-        public void ClosingTheHostDisconnectsAndStopsTheTimer()
+        public void ClosingTheHostSavesTheStoreAndStopsTheTimer()
         {
             using (Studio studio = new Studio())
             {
                 Timer timer = (Timer)studio.Field("tmrEvent");
-                Assert.True(timer.Enabled);
+                studio.Caret(7, 12);
+                studio.Render();
+                studio.Click("tsbExportItem");
                 studio.Ide.Form.FormClosing += (sender, e) => e.Cancel = true;
                 studio.Ide.Form.Close();
+                Assert.Contains("Demo.Calc.Add", File.ReadAllText(Path.Combine(studio.Dir, "xdoc", "Calc.xdoc")));
+                Assert.True(timer.Enabled);
                 studio.Wait(() => !timer.Enabled);
             }
         }

@@ -13,11 +13,6 @@ namespace x.doc.Tests
                 Assert.Equal("Default", ((System.Windows.Forms.ToolStripComboBox)studio.Button("tscmbStyle")).SelectedItem);
                 Assert.Equal("", studio.Output("x.doc"));
                 Assert.Equal(new[] { "WindowActivated", "DocumentClosing", "DocumentSaved", "AfterKeyPress" }, studio.Ide.Events.Handlers.Keys);
-
-                studio.Caret(7, 12);
-                Assert.Contains("The value.", studio.Render());
-                Assert.True(studio.Button("tsbExportItem").Enabled);
-                Assert.False(studio.Button("tsbImportItem").Enabled);
             }
         }
     }

@@ -126,7 +126,6 @@ namespace x.doc.Tests
         {
             Ide.Form.Close();
             Ide.Form.Dispose();
-            HelpDocumenter.SetCodeFile(null, false); // the next test starts with no code file, as a new process would
         }
 
         private sealed class Recorder : RealProxy
