@@ -28,7 +28,7 @@ namespace x.doc.Tests
                 Assert.Contains("No documentation comment", studio.Render());
 
                 studio.Caret(10, 12);
-                string error = Path.Combine(studio.Dir, "Calc.cs") + "(10,41): The 'summary' start tag on line 10 column 24";
+                string error = Path.Combine(studio.Dir, "Calc.cs") + "(10,22): The 'para' start tag on line 10 column 14 does not match the end tag of 'summary'. Line 10, column 22.";
                 Assert.Contains("<p class=\"error\">" + error, studio.Render());
                 studio.Caret(10, 14);
                 studio.Render();
@@ -132,7 +132,7 @@ namespace x.doc.Tests
             {
                 studio.Caret(1, 1);
                 studio.Render();
-                foreach (int line in new[] { 3, 6, 10, 13, 15, 3 })
+                foreach (int line in new[] { 3, 6, 9, 13, 15, 3 })
                 {
                     studio.Click("tsbNextDocumentation");
                     Assert.Equal(line, studio.Active.Line);
@@ -140,7 +140,7 @@ namespace x.doc.Tests
                 }
                 studio.Click("tsbPriorDocumentation");
                 Assert.Equal(15, studio.Active.Line);
-                studio.Caret(9, 1);
+                studio.Caret(8, 1);
                 studio.Click("tsbPriorDocumentation");
                 Assert.Equal(6, studio.Active.Line);
                 Assert.Equal("/// <summary>Adds <paramref name=\"a\"/>.</summary>\n        /// <param name=\"a\">The value.</param>", studio.Editor.SelectedText);
@@ -156,7 +156,7 @@ namespace x.doc.Tests
                 studio.Render();
                 studio.Click("tsbCollapseDocumentation");
                 string calc = Path.Combine(studio.Dir, "Calc.cs");
-                Assert.Equal(string.Join("", new[] { "15-15", "13-13", "10-10", "6-7", "3-3" }.Select(r => calc + "(" + r + "): outlined\r\n")), studio.Output("Outlining"));
+                Assert.Equal(string.Join("", new[] { "15-15", "13-13", "9-10", "6-7", "3-3" }.Select(r => calc + "(" + r + "): outlined\r\n")), studio.Output("Outlining"));
                 Assert.Equal(8, studio.Active.Line);
                 Assert.Equal(5, studio.Active.LineCharOffset);
             }
@@ -172,9 +172,9 @@ namespace x.doc.Tests
                 studio.Click("tsbExportAll");
                 Assert.Equal(Include("Demo.Calc", "    "), Line(studio, 3));
                 Assert.Equal(Include("Demo.Calc.Add"), Line(studio, 6));
-                Assert.Equal(Include("Demo.Calc.Broken"), Line(studio, 9));
-                Assert.Equal("        /// <summary>Belongs to nothing.</summary>", Line(studio, 12));
-                Assert.Equal(Include("Demo.Calc.Total"), Line(studio, 14));
+                Assert.Equal(Include("Demo.Calc.Broken"), Line(studio, 8));
+                Assert.Equal("        /// <summary>Belongs to nothing.</summary>", Line(studio, 11));
+                Assert.Equal(Include("Demo.Calc.Total"), Line(studio, 13));
 
                 studio.Click("tsbImportAll");
                 Assert.Equal(Studio.Sample, studio.Editor.Text);

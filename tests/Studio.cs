@@ -25,8 +25,8 @@ namespace x.doc.Tests
             "        /// <summary>Adds <paramref name=\"a\"/>.</summary>\n" +     // 6
             "        /// <param name=\"a\">The value.</param>\n" +                // 7
             "        public int Add(int a) { return a; }\n" +                     // 8
-            "\n" +                                                                // 9
-            "        /// <summary>Broken.\n" +                                    // 10
+            "        /// <summary>Broken.\n" +                                    // 9
+            "        /// <para>x</summary>\n" +                                   // 10
             "        public void Broken() { }\n" +                                // 11
             "\n" +                                                                // 12
             "        /// <summary>Belongs to nothing.</summary>\n" +              // 13
