@@ -49,7 +49,7 @@ namespace VisualStudio
             all.SplitterDistance = 600;
 
             _output = new Output(Outputs);
-            _outputWindow = new Win("Output", Outputs, _output);
+            _outputWindow = new Win("Output", Outputs, Automation.Wrap<OutputWindow>(_output));
             Editors.SelectedIndexChanged += delegate { if (ActiveDocument != null) Activated(ActiveDocument.ActiveWindow); };
             foreach (string file in files) Open(file);
 
@@ -168,7 +168,7 @@ namespace VisualStudio
         {
             Caption = caption;
             _control = control;
-            Object = obj is Output ? Automation.Wrap<OutputWindow>(obj) : obj;
+            Object = obj;
         }
 
         public string Caption { get; private set; }
