@@ -167,6 +167,10 @@ namespace x.doc.Tests
         {
             using (Studio studio = new Studio())
             {
+                // The editor has the focus, and the first block exported has three lines, its last one wider than the editor.
+                string text = Studio.Sample.Replace("The total.</summary>\n", "The total.</summary>\n        /// <value>Zero.</value>\n        /// <remarks>Always zero, whatever the calculator has added so far, as it keeps no total.</remarks>\n");
+                studio.Editor.Text = text;
+                studio.Editor.Focus();
                 studio.Caret(8, 5);
                 studio.Render();
                 studio.Click("tsbExportAll");
@@ -177,7 +181,7 @@ namespace x.doc.Tests
                 Assert.Equal(Include("Demo.Calc.Total"), Line(studio, 13));
 
                 studio.Click("tsbImportAll");
-                Assert.Equal(Studio.Sample, studio.Editor.Text);
+                Assert.Equal(text, studio.Editor.Text);
             }
         }
 
@@ -247,8 +251,11 @@ namespace x.doc.Tests
                 studio.Ide.Editors.SelectedIndex = 2;
                 studio.Render();
                 Assert.Equal("tsbImportAll,tsbNextDocumentation", enabled());
+                studio.Ide.Editors.SelectedIndex = 0;
                 studio.Key(Keys.Control | Keys.F4);
+                Assert.True(studio.Editor.Visible);
                 studio.Key(Keys.Control | Keys.F4);
+                Assert.True(studio.Editor.Visible);
                 studio.Key(Keys.Control | Keys.F4);
                 studio.Render();
                 Assert.Equal("", enabled());

@@ -305,6 +305,9 @@ namespace VisualStudio
             string text = _doc.Box.Text;
             string pasted = Regex.Replace(Clipboard.GetText(), "\r\n|\r|\n", text.Contains("\r\n") ? "\r\n" : "\n");
             int start = Math.Min(_anchor, _active);
+            // Mono's box, focused and scrolled sideways, reads the emptied lines' selection while it sets the text.
+            _doc.Box.Select(0, 0);
+            _doc.Box.ScrollToCaret();
             _doc.Box.Text = text.Substring(0, start) + pasted + text.Substring(Math.Max(_anchor, _active));
             _anchor = _active = start + pasted.Length;
             Show();

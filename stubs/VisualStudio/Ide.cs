@@ -130,6 +130,10 @@ namespace VisualStudio
             {
                 _hooks.Raise("DocumentClosing", Automation.Wrap<Document>(doc));
                 Editors.TabPages.Remove(doc.Page);
+                // Mono's tab control marks the next tab selected but shows its page only when it is selected anew.
+                int next = Editors.SelectedIndex;
+                Editors.SelectedIndex = -1;
+                Editors.SelectedIndex = next;
                 e.SuppressKeyPress = true;
             }
             else if (e.KeyData == Keys.Delete)
