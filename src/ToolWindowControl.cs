@@ -317,13 +317,19 @@ namespace x.doc
           EnvDTE.vsCMElement.vsCMElementEnum
         };
 
+        // The walk starts at the declaration itself: the blanks before a nested type still lie in
+        // the type around it.
+        string line = editPoint.GetText(editPoint.LineLength);
+        int indent = line.Length - line.TrimStart().Length;
+
         foreach (EnvDTE.vsCMElement headerScope in headerScopes)
         {
           editPoint.StartOfLine();
+          editPoint.CharRight(indent);
 
           // get_CodeElement throws at positions that are not inside an element of that kind. The
           // loop walks one character at a time along the line until a probe succeeds.
-          for (int i = 0; i < editPoint.LineLength; ++i)
+          for (int i = indent; i < editPoint.LineLength; ++i)
           {
             try
             {

@@ -186,6 +186,24 @@ namespace x.doc.Tests
         }
 
         [Fact]
+        public void ExportAllNamesANestedTypeAfterItself()
+        {
+            string nested = "namespace N\n{\n    /// <summary>The outer class.</summary>\n    public class Outer\n    {\n        /// <summary>The inner class.</summary>\n        public class Inner\n        {\n        }\n    }\n}\n";
+            using (Studio studio = new Studio())
+            {
+                studio.Editor.Text = nested;
+                studio.Caret(1, 1);
+                studio.Render();
+                studio.Click("tsbExportAll");
+                Assert.Equal(Include("N.Outer", "    "), Line(studio, 3));
+                Assert.Equal(Include("N.Outer.Inner"), Line(studio, 6));
+
+                studio.Click("tsbImportAll");
+                Assert.Equal(nested, studio.Editor.Text);
+            }
+        }
+
+        [Fact]
         public void SavingAndSwitchingDocumentsKeepEachFilesStore()
         {
             using (Studio studio = new Studio())
