@@ -303,8 +303,8 @@ namespace x.doc
 
       if (lineText != null && lineText.Length > 0)
       {
-        // Members are probed before types. On a line where a member sits inside a class, this
-        // makes the member win over the class that contains it.
+        // Every kind is probed. A probe answers with the innermost element of its kind, so of the
+        // answers the one with the longest full name is the element declared on this line.
         EnvDTE.vsCMElement[] headerScopes =
         {
           EnvDTE.vsCMElement.vsCMElementFunction,
@@ -333,10 +333,15 @@ namespace x.doc
           {
             try
             {
-              codeElement = editPoint.get_CodeElement(headerScope);
+              EnvDTE.CodeElement probed = editPoint.get_CodeElement(headerScope);
 
-              if (codeElement != null)
+              if (probed != null)
               {
+                if (codeElement == null || probed.FullName.Length > codeElement.FullName.Length)
+                {
+                  codeElement = probed;
+                }
+
                 break;
               }
             }
@@ -346,11 +351,6 @@ namespace x.doc
             }
 
             editPoint.CharRight(1);
-          }
-
-          if (codeElement != null)
-          {
-            break;
           }
         }
       }
