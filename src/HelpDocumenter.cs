@@ -553,7 +553,9 @@ namespace x.doc
             sbIncludeText.Append("/");
             sbIncludeText.Append(MemberTagName);
             sbIncludeText.Append("[@name=\"");
-            sbIncludeText.Append(codeElementName);
+            // A generic name such as N.Box<T> has its angle brackets escaped, so the directive stays
+            // well-formed XML.
+            sbIncludeText.Append(codeElementName.Replace("<", "&lt;").Replace(">", "&gt;"));
             sbIncludeText.Append("\"]/*' />");
             return sbIncludeText.ToString();
         }

@@ -188,7 +188,7 @@ namespace x.doc.Tests
         [Fact]
         public void ExportAllNamesANestedTypeAfterItself()
         {
-            string nested = "namespace N\n{\n    /// <summary>The outer class.</summary>\n    public class Outer\n    {\n        /// <summary>The inner class.</summary>\n        public class Inner\n        {\n        }\n\n        /// <summary>The inner struct.</summary>\n        public struct Part { }\n\n        /// <summary>The inner interface.</summary>\n        public interface IPart { }\n    }\n}\n";
+            string nested = "namespace N\n{\n    /// <summary>The outer class.</summary>\n    public class Outer\n    {\n        /// <summary>The inner class.</summary>\n        public class Inner<T>\n        {\n        }\n\n        /// <summary>The inner struct.</summary>\n        public struct Part { }\n\n        /// <summary>The inner interface.</summary>\n        public interface IPart { }\n    }\n}\n";
             using (Studio studio = new Studio())
             {
                 studio.Editor.Text = nested;
@@ -196,7 +196,7 @@ namespace x.doc.Tests
                 studio.Render();
                 studio.Click("tsbExportAll");
                 Assert.Equal(Include("N.Outer", "    "), Line(studio, 3));
-                Assert.Equal(Include("N.Outer.Inner"), Line(studio, 6));
+                Assert.Equal(Include("N.Outer.Inner&lt;T&gt;"), Line(studio, 6));
                 Assert.Equal(Include("N.Outer.Part"), Line(studio, 11));
                 Assert.Equal(Include("N.Outer.IPart"), Line(studio, 14));
 

@@ -59,8 +59,9 @@ namespace VisualStudio
             switch (node)
             {
                 case BaseNamespaceDeclarationSyntax ns: return ns.Name.ToString();
-                case BaseTypeDeclarationSyntax type: return type.Identifier.Text;
-                case MethodDeclarationSyntax method: return method.Identifier.Text;
+                // A generic type or method is named with its type parameters, e.g. Demo.Box<T>.Add.
+                case BaseTypeDeclarationSyntax type: return type.Identifier.Text + (type as TypeDeclarationSyntax)?.TypeParameterList;
+                case MethodDeclarationSyntax method: return method.Identifier.Text + method.TypeParameterList;
                 case ConstructorDeclarationSyntax constructor: return constructor.Identifier.Text;
                 case DestructorDeclarationSyntax destructor: return "~" + destructor.Identifier.Text;
                 case OperatorDeclarationSyntax op: return "operator " + op.OperatorToken.Text;
