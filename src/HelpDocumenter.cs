@@ -863,8 +863,8 @@ namespace x.doc
         #region SetCodeFile Method
 
         /// <summary>
-        /// Switching files first saves the previous file's store when asked; loading the new file
-        /// is skipped if that save failed.
+        /// Switching files first saves the previous file's store when asked; if that save failed,
+        /// the previous file stays current and the new file is not loaded.
         /// </summary>
         public static bool SetCodeFile(string codeFilePath, bool saveCurrent)
         {
@@ -890,9 +890,9 @@ namespace x.doc
                         }
                     }
 
-                    // The path is switched even when saving failed, so the unsaved store now
-                    // belongs to the new path.
-                    HelpDocumenter.codeFilePath = codeFilePath;
+                    // The path is switched only when saving succeeded, so an unsaved store stays
+                    // with its own file and is never saved under another file's path.
+                    if (result) HelpDocumenter.codeFilePath = codeFilePath;
 
                     if (result && (HelpDocumenter.codeFilePath != null))
                     {

@@ -50,6 +50,19 @@ namespace x.doc.Tests
             HelpDocumenter.DeleteExternDocumentationXml("N.C.Add");
             Assert.True(HelpDocumenter.SetCodeFile(bar, true));
             Assert.False(File.Exists(xdoc));
+
+            // A store whose file cannot be saved stays with that file.
+            string baz = NewCodeFile("Baz.cs");
+            string blocker = Path.Combine(Path.GetDirectoryName(baz), "xdoc");
+            File.WriteAllText(blocker, "");
+            Assert.True(HelpDocumenter.SetCodeFile(baz, true));
+            HelpDocumenter.ExportDocumentationComments(Section, "N.C.Add");
+            Assert.False(HelpDocumenter.SetCodeFile(bar, true));
+            Assert.False(HelpDocumenter.SetCodeFile(null, true));
+            Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(bar), "xdoc", "Bar.xdoc")));
+            File.Delete(blocker);
+            Assert.True(HelpDocumenter.SetCodeFile(null, true));
+            Assert.Contains("<x.member name=\"N.C.Add\">", File.ReadAllText(Path.Combine(blocker, "Baz.xdoc")));
         }
 
         [Fact]

@@ -126,6 +126,8 @@ namespace x.doc.Tests
         {
             Ide.Form.Close();
             Ide.Form.Dispose();
+            // The add-in's store outlives its host in the process, and one that could not be saved stays; each test starts without it.
+            HelpDocumenter.SetCodeFile(null, false);
         }
 
         private sealed class Recorder : RealProxy
