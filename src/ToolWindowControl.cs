@@ -210,13 +210,15 @@ namespace x.doc
               }
               words[i] = lower;
             }
+
+            // Only a word that parsed as a number is rewritten; an empty one, as after a double
+            // space or before a ',', '.' or ':', has failed the parse above.
+            wordToParse = wordToParse.Replace(parsedWord[0], previousWord);
           }
           catch
           {
             // ignore!
           }
-
-          wordToParse = wordToParse.Replace(parsedWord[0], previousWord);
         }
 
         if (i == 0)
@@ -776,7 +778,7 @@ namespace x.doc
           caretInfo = _lastCaretInfoUsed;
           caretInfo.CaretPosition = new TextCaretTracker.CaretInformation.Position(selection.ActivePoint.Line, selection.ActivePoint.DisplayColumn, selection.ActivePoint.LineCharOffset);
           SelectCommentSection(caretInfo);
-          _applicationDTE2Object.SuppressUI = true;
+          _applicationDTE2Object.SuppressUI = false;
 
           return true;
         }

@@ -60,12 +60,16 @@ namespace x.doc.Tests
                 studio.Click("tsbExportItem");
                 Assert.Equal(Include("Demo.Calc.Add"), Line(studio, 6));
                 Assert.Equal("        public int Add(int a) { return a; }", Line(studio, 7));
+                Assert.False(studio.Ide.SuppressUI);
 
                 studio.Caret(6, 12);
                 Assert.Contains("<dt>a</dt>", studio.Render());
                 studio.Editor.Text = studio.Editor.Text.Replace("Demo.Calc.Add", "Demo.Calc.Nope");
                 studio.Caret(6, 14);
                 Assert.Contains("Documentation for 'Demo.Calc.Nope' not found.", studio.Render());
+                studio.Editor.Text = studio.Editor.Text.Replace("Demo.Calc.Nope", "Demo.Calc .Add");
+                studio.Caret(6, 12);
+                Assert.Contains("Documentation for 'Demo.Calc .Add' not found.", studio.Render());
             }
         }
 
