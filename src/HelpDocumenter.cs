@@ -160,7 +160,8 @@ namespace x.doc
 			}
 
             // Selects the first style only when none was chosen before, so a later reload keeps an
-            // earlier choice.
+            // earlier choice that the styles found still hold.
+            if (styleIndex >= listStylers.Count) styleIndex = -1;
             if ((listStylers.Count > 0) && (styleIndex == -1))
             {
                 styleIndex = 0;
