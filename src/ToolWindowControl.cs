@@ -592,12 +592,12 @@ namespace x.doc
 
       if (documentation.Text != null)
       {
-        string filepath = HelpDocumenter.GetIncludeDocumentationLine(documentation.Text);
+        string includeDocumentationLine = HelpDocumenter.GetIncludeDocumentationLine(documentation.Text);
 
         // Import applies only to a comment that already refers to an include file, and export only
         // to one that doesn't.
-        tsbImportItem.Enabled =  (filepath != null);
-        tsbExportItem.Enabled =  (filepath == null);
+        tsbImportItem.Enabled =  (includeDocumentationLine != null);
+        tsbExportItem.Enabled =  (includeDocumentationLine == null);
       }
       else
       {
@@ -913,20 +913,20 @@ namespace x.doc
     {
       if (_lastDocumentation.Text != null)
       {
-        string externFilepath = null;
-        // Passing true makes the include get resolved and inlined for writing back. externFilepath
-        // is returned so the caller can choose to delete the file.
-        string newCommentSection = HelpDocumenter.ImportDocumentationComments(_lastDocumentation.Text, true, ref externFilepath);
+        string codeElementName = null;
+        // Passing true makes the include get resolved and inlined for writing back. codeElementName
+        // is returned so the caller can choose to delete the stored entry.
+        string newCommentSection = HelpDocumenter.ImportDocumentationComments(_lastDocumentation.Text, true, ref codeElementName);
 
         if (newCommentSection != null)
         {
           ReplaceCommentSection(_lastCaretInfoUsed, newCommentSection);
 
-          if (externFilepath != null)
+          if (codeElementName != null)
           {
             if (deleteExtDoc)
             {
-              HelpDocumenter.DeleteExternDocumentationXml(externFilepath);
+              HelpDocumenter.DeleteExternDocumentationXml(codeElementName);
             }
           }
         }
@@ -1031,13 +1031,13 @@ namespace x.doc
 
         if (_lastDocumentation.Text != null)
         {
-          string extFilepath = HelpDocumenter.GetIncludeDocumentationLine(_lastDocumentation.Text);
+          string includeDocumentationLine = HelpDocumenter.GetIncludeDocumentationLine(_lastDocumentation.Text);
 
-          if (extFilepath != null)
+          if (includeDocumentationLine != null)
           {
-            string resultStr = null;
+            string codeElementName = null;
 
-            commentXmlStr = HelpDocumenter.ImportDocumentationComments(_lastDocumentation.Text, false, ref resultStr);
+            commentXmlStr = HelpDocumenter.ImportDocumentationComments(_lastDocumentation.Text, false, ref codeElementName);
           }
           else
           {
