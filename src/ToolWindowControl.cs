@@ -163,14 +163,14 @@ namespace x.doc
 
       string[] words = documentationError.Split(' ');
 
-      string protoMsg = string.Empty;
-      int absoluteDocLine = 0;
-      int absoluteDocOffset = 0, absoluteCharPosition = 0;
+      string errorMessage = string.Empty;
+      int blockLine = 0;
+      int editorLine = 0, editorCharPosition = 0;
 
       for (int i = 0; i < words.Length; ++i)
       {
-        string lower = words[i].ToLower();
-        string previousWord = null;
+        string keyword = words[i].ToLower();
+        string rewrittenNumber = null;
         string wordToParse = null;
 
         // Each keyword is read together with the word after it. The number is taken from before
@@ -183,37 +183,37 @@ namespace x.doc
 
           try
           {
-            int parsedLine = int.Parse(parsedWord[0]);
+            int number = int.Parse(parsedWord[0]);
 
-            if (lower == "line")
+            if (keyword == "line")
             {
-              absoluteDocLine = parsedLine;
-              parsedLine += lineOffset;
-              absoluteDocOffset = parsedLine;
-              previousWord = parsedLine.ToString();
+              blockLine = number;
+              number += lineOffset;
+              editorLine = number;
+              rewrittenNumber = number.ToString();
             }
 
             // This depends on a "line" word coming earlier in the message. Otherwise
-            // absoluteDocLine is still 0, lines[-1] throws, and the catch leaves the word
+            // blockLine is still 0, lines[-1] throws, and the catch leaves the word
             // unchanged.
-            if (lower == "position")
+            if (keyword == "position")
             {
-              parsedLine = ConvertCharToColumnPosition(document, lines[absoluteDocLine - 1], parsedLine, ref absoluteCharPosition);
-              parsedLine += columnOffset;
-              previousWord = parsedLine.ToString();
-              lower = "column";
+              number = ConvertCharToColumnPosition(document, lines[blockLine - 1], number, ref editorCharPosition);
+              number += columnOffset;
+              rewrittenNumber = number.ToString();
+              keyword = "column";
 
               // Keeps the capital letter when the message says "Position", so it reads "Column".
               if (words[i].StartsWith("P"))
               {
-                lower = "Column";
+                keyword = "Column";
               }
-              words[i] = lower;
+              words[i] = keyword;
             }
 
             // Only a word that parsed as a number is rewritten; an empty one, as after a double
             // space or before a ',', '.' or ':', has failed the parse above.
-            wordToParse = wordToParse.Replace(parsedWord[0], previousWord);
+            wordToParse = wordToParse.Replace(parsedWord[0], rewrittenNumber);
           }
           catch
           {
@@ -223,25 +223,25 @@ namespace x.doc
 
         if (i == 0)
         {
-          protoMsg = words[i];
+          errorMessage = words[i];
         }
         else
         {
-          protoMsg += " " + words[i];
+          errorMessage += " " + words[i];
         }
 
         // The rewritten number has already been appended, so the loop skips the next word to avoid
         // adding it twice.
-        if (previousWord != null)
+        if (rewrittenNumber != null)
         {
-          protoMsg = protoMsg + " " + wordToParse;
+          errorMessage = errorMessage + " " + wordToParse;
           ++i;
         }
       }
 
       // If the message has no line number, the prefix reads "(0,0)".
-      protoMsg = document.FullName + "(" + absoluteDocOffset.ToString() + "," + absoluteCharPosition.ToString() + "): " + protoMsg;
-      return protoMsg;
+      errorMessage = document.FullName + "(" + editorLine.ToString() + "," + editorCharPosition.ToString() + "): " + errorMessage;
+      return errorMessage;
     }
 
     private void SetBrowserHtml(string html)
@@ -850,18 +850,18 @@ namespace x.doc
         // line 1 of the current block.
         string documentationError = "Invalid code element for documentation starting at line 1, position 1.";
         HelpDocumenter documenter = new HelpDocumenter();
-        string protoMsg = FormatDocumentationError(_lastCaretInfoUsed.ActiveDocument, documentationError, _lastDocumentation);
-        string transformedHtml = documenter.RenderHtml(HelpDocumenter.GetErrorXml(protoMsg));
+        string errorMessage = FormatDocumentationError(_lastCaretInfoUsed.ActiveDocument, documentationError, _lastDocumentation);
+        string transformedHtml = documenter.RenderHtml(HelpDocumenter.GetErrorXml(errorMessage));
 
-        if (!protoMsg.EndsWith("\r"))
+        if (!errorMessage.EndsWith("\r"))
         {
-          protoMsg += "\r";
+          errorMessage += "\r";
         }
 
         if (transformedHtml != null)
         {
           SetBrowserHtml(transformedHtml);
-          _outputWindowPane.OutputString(protoMsg);
+          _outputWindowPane.OutputString(errorMessage);
         }
         else
         {
@@ -1052,22 +1052,22 @@ namespace x.doc
           }
           else
           {
-            string protoMsg = FormatDocumentationError(caretInfo.ActiveDocument, HelpDocumenter.LastError, _lastDocumentation);
+            string errorMessage = FormatDocumentationError(caretInfo.ActiveDocument, HelpDocumenter.LastError, _lastDocumentation);
 
-            transformedHtml = documenter.RenderHtml(HelpDocumenter.GetErrorXml(protoMsg));
+            transformedHtml = documenter.RenderHtml(HelpDocumenter.GetErrorXml(errorMessage));
 
-            if (!protoMsg.EndsWith("\r"))
+            if (!errorMessage.EndsWith("\r"))
             {
-              protoMsg += "\r";
+              errorMessage += "\r";
             }
             if (transformedHtml != null)
             {
               SetBrowserHtml(transformedHtml);
               // Logs a repeated identical error only once, because this runs on every caret pause.
-              if (_lastTransformError != protoMsg)
+              if (_lastTransformError != errorMessage)
               {
-                _outputWindowPane.OutputString(protoMsg);
-                _lastTransformError = protoMsg;
+                _outputWindowPane.OutputString(errorMessage);
+                _lastTransformError = errorMessage;
               }
             }
             else
