@@ -75,8 +75,7 @@ namespace x.doc
             /// </summary>
             public int GetDocumentHashCode()
             {
-                int activeDocumentHashCode = ActiveDocument == null ? 0 : ActiveDocument.GetHashCode();
-                return activeDocumentHashCode;
+                return ActiveDocument == null ? 0 : ActiveDocument.GetHashCode();
             }
 
             public class Position

@@ -644,7 +644,7 @@ namespace x.doc
       if (_lastCaretInfoUsed != caretInfo)
       {
         _caretChangeIndicator = CaretChangeState.Changed;
-        if ((object)caretInfo.ActiveDocument != (object)_lastCaretInfoUsed.ActiveDocument)
+        if (caretInfo.ActiveDocument != _lastCaretInfoUsed.ActiveDocument)
         {
           OnCaretDocumentChange(caretInfo);
         }
@@ -656,7 +656,7 @@ namespace x.doc
 
         // A DateTime tick is 100 ns, so 10000 ticks make one millisecond. The default 500 ms is
         // therefore 5,000,000 ticks.
-        if (now.Ticks - _lastCaretInfoTicks >= PauseInterval * 10000 || ignoreElapsedTime)
+        if (now.Ticks - _lastCaretInfoTicks >= PauseInterval * TimeSpan.TicksPerMillisecond || ignoreElapsedTime)
         {
           OnCaretChange(caretInfo);
           _caretChangeIndicator = CaretChangeState.Unchanged;
